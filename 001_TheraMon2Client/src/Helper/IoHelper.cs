@@ -87,11 +87,11 @@ namespace TheraMon2Client.Helper
                     // throws when an entry name is added twice.
                     if (zip[fileName] == null)
                     {
-                        zip.AddFileStream(fileName, "", m);
+                        zip.AddEntry(fileName, m);
                     }
                     else
                     {
-                        zip.UpdateFileStream(fileName, "", m);
+                        zip.UpdateEntry(fileName, m);
                     }
                     zip.Save(pathName);
                 }
@@ -135,11 +135,11 @@ namespace TheraMon2Client.Helper
 
                     if (zip[fileName] == null)
                     {
-                        zip.AddFileStream(fileName, "", m);
+                        zip.AddEntry(fileName, m);
                     }
                     else
                     {
-                        zip.UpdateFileStream(fileName, "", m);
+                        zip.UpdateEntry(fileName, m);
                     }
                     zip.Save(pathName);
                 }

@@ -14,7 +14,7 @@ namespace TheraMon2Client.Views
         #region Fields
 
         private readonly ICommunicationService _communicationService;
-        private readonly int _id;
+        private int _id;
 
         private IContainer components;
         private Label lblAddress;
@@ -54,6 +54,11 @@ namespace TheraMon2Client.Views
         #endregion
 
         #region Methods
+
+        protected int ConnectionId
+        {
+            get { return _id; }
+        }
 
         private void TranslateView()
         {
@@ -134,6 +139,13 @@ namespace TheraMon2Client.Views
                     if (connRes.Success)
                     {
                         var conn = DbManager.Instance.Database.Connections.FirstOrDefault(c => c.Id == _id);
+                        if (conn == null)
+                        {
+                            // A new connection (FrmNewConnection) is added under the next free id.
+                            conn = new Models.Connection { Id = _id = DbManager.Instance.GetNextId() };
+                            DbManager.Instance.Database.Connections.Add(conn);
+                        }
+
                         conn.InstanceName = connRes.InstanceName;
                         conn.Type = connRes.Type;
                         conn.BaseUrl = txtBoxAddress.Text.Trim();

@@ -97,6 +97,7 @@ namespace TheraMon2Client.DataTerminal.Reader
         /// and general-error results.
         /// </summary>
         READER_LOST_COMMAND,
-        READER_GENERAL_ERROR_COMMAND
+        READER_GENERAL_ERROR_COMMAND,
+        UNKNOWN
     }
 }

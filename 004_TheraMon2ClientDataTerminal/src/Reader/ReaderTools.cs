@@ -386,6 +386,10 @@ namespace TheraMon2Client.DataTerminal.Reader
                 {
                     command.Result = (CommandResult)command.Response[3];
                 }
+                if (command.Command == CommandType.SPI_WRITE_WITH_RF_RESET)
+                {
+                    command.Result = (CommandResult)command.Response[3];
+                }
                 if (command.Command == CommandType.STATUS_EM)
                 {
                     command.Result = (CommandResult)command.Response[3];

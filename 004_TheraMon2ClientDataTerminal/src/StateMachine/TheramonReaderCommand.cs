@@ -51,7 +51,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine
 
             // Language changes arrive through the event aggregator and are forwarded to the
             // reader, which owns the localized texts it produces.
-            this.Subscribe(MessageEvents.ChangeLanguage, ChangeLanguage);
+            this.Subscribe(MessageType.LanguageChanged, ChangeLanguage);
 
         }
 
@@ -104,7 +104,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine
         /// </summary>
         internal void SetStatusMessage(string message)
         {
-            this.Send(MessageEvents.ReaderMessage,new KeyValuePair<string, object>("message", message));
+            this.Send(MessageType.ReaderMessage,new KeyValuePair<string, object>("message", message));
         }
 
         /// <summary>
@@ -317,16 +317,16 @@ namespace TheraMon2Client.DataTerminal.StateMachine
             
             switch (err)
             {
-                    case ReaderError.LockNotImplemented:message = Resources.Err_FirstPointer_Not_Implemented;break;
-                    case ReaderError.LockRetryCounter:message = Resources.Err_Read_RetryCounterFull;break;
-                    case ReaderError.LockWriteFailed:message = Resources.Err_FirstPointer_WriteFailed;break;
-                    case ReaderError.LookForChipNotImplemented:message = Resources.Err_LookForChip_Not_Implemented;break;
-                    case ReaderError.ReadChipCountFlushRetry:message = Resources.Err_ReadChip_Flush_RetryCounterFull;break;
-                    case ReaderError.ReadChipForceField:message = Resources.Err_ReadChip_ForceFieldLow;break;
-                    case ReaderError.ReadChipInventoryAll:message = Resources.Err_ReadChip_InventoryFailed;break;
-                    case ReaderError.ReadChipNotImplementedCommand:message = Resources.Err_ReadChip_Not_Implemented_Command;break;
-                    case ReaderError.ReadChipReadRetry:message = Resources.Err_ReadChip_Read_RetryCounterFull;break;
-                    case ReaderError.ReaderUnknown:message = Resources.Err_Unknown;break;
+                    case ReaderError.FirstPointer_Not_Implemented_Command:message = Resources.Err_FirstPointer_Not_Implemented;break;
+                    case ReaderError.FirstPointer_Read_RetryCounterFull:message = Resources.Err_Read_RetryCounterFull;break;
+                    case ReaderError.FirstPointer_WriteFailed:message = Resources.Err_FirstPointer_WriteFailed;break;
+                    case ReaderError.LookForChip_Not_Implemented_Command:message = Resources.Err_LookForChip_Not_Implemented;break;
+                    case ReaderError.ReadChip_Flush_RetryCounterFull:message = Resources.Err_ReadChip_Flush_RetryCounterFull;break;
+                    case ReaderError.ReadChip_ForceFieldLow:message = Resources.Err_ReadChip_ForceFieldLow;break;
+                    case ReaderError.ReadChip_InventoryFailed:message = Resources.Err_ReadChip_InventoryFailed;break;
+                    case ReaderError.ReadChip_Not_Implemented_Command:message = Resources.Err_ReadChip_Not_Implemented_Command;break;
+                    case ReaderError.ReadChip_Read_RetryCounterFull:message = Resources.Err_ReadChip_Read_RetryCounterFull;break;
+                    case ReaderError.Unknown:message = Resources.Err_Unknown;break;
                     default:
                         message = Resources.Err_Unknown;
                         break;

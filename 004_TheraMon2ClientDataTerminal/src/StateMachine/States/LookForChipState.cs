@@ -282,7 +282,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
 
             //fall through
-            c.ErrorOccured(ReaderError.UnknownCommand, readerCommand.Command.ToString());
+            c.ErrorOccured(ReaderError.LookForChip_Not_Implemented_Command, readerCommand.Command.ToString());
 
             // Modifications to manage errors during data test to regenerate port connection.
             if (readerCommand.Result == CommandResult.ERR_READER_LOST)

@@ -304,7 +304,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             // A successful STATUS_EM reply fixes the port being tried as the connected port and
             // moves on to the reset step.
-            if (readerCommand.Result == CommandResult.SUCCESS && readerCommand.Command == CommandType.STATUS_EM)
+            if (readerCommand.Result == CommandResult.OK && readerCommand.Command == CommandType.STATUS_EM)
             {
                 currentCommand.RetryCounter.Reset();
                 currentCommand.CurrentChip.Reset();
@@ -334,7 +334,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 // command whatever the result.
                 currentCommand.CurrentCommandHandled();
             }
-            else if (readerCommand.Result == CommandResult.SUCCESS && readerCommand.Command == CommandType.SPI_WRITE_WITH_RF_RESET)
+            else if (readerCommand.Result == CommandResult.OK && readerCommand.Command == CommandType.SPI_WRITE_WITH_RF_RESET)
             {
                 currentCommand.ReaderPresent(true);
                 this._step = Step.Done;

@@ -309,11 +309,11 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 // A failed inventory means the chip left: the chip data is cleared, presence and
                 // the error are reported, and the search for a chip starts again.
-                if (readerCommand.Result != CommandResult.SUCCESS)
+                if (readerCommand.Result != CommandResult.OK)
                 {
                     currentCommand.CurrentChip.Reset();
                     currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
-                    currentCommand.ErrorOccured(ReaderError.NOT_INVENTORED, readerCommand.Result.ToString());
+                    currentCommand.ErrorOccured(ReaderError.ReadChip_InventoryFailed, readerCommand.Result.ToString());
                     currentCommand.ChangeState(LookForChipState.Instance);
                 }
 
@@ -323,7 +323,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 // Status replies are ignored while no chip number is known, and are then simply
                 // marked as handled.
-                if (readerCommand.Result == CommandResult.SUCCESS && currentCommand.CurrentChip.Number != "")
+                if (readerCommand.Result == CommandResult.OK && currentCommand.CurrentChip.Number != "")
                 {
                     var data = ReaderTools.GetResponseData(readerCommand);
                     // The top two bits of the first byte give the field level: 0 maps to about 10,
@@ -369,7 +369,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     {
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
-                        currentCommand.ErrorOccured(ReaderError.FIELD_STRENGHT, "");
+                        currentCommand.ErrorOccured(ReaderError.ReadChip_ForceFieldLow, "");
                         currentCommand.ChangeState(LookForChipState.Instance);
                     }
                 }
@@ -378,7 +378,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else if (readerCommand.Command == CommandType.FLUSH_MEASURE_DATA)
             {
-                if (readerCommand.Result == CommandResult.SUCCESS)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     this._bChipFlushed = true;
                     currentCommand.RetryCounter.Reset();
@@ -392,7 +392,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     {
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
-                        currentCommand.ErrorOccured(ReaderError.FLUSH_MEMORY, "");
+                        currentCommand.ErrorOccured(ReaderError.ReadChip_Flush_RetryCounterFull, "");
                         currentCommand.ChangeState(LookForChipState.Instance);
                     }
                 }
@@ -401,7 +401,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else if (readerCommand.Command == CommandType.CHARGE_ACTIVATION_DEACTIVATE)
             {
-                if (readerCommand.Result == CommandResult.SUCCESS)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     this._bChargeDeactivated = true;
                     currentCommand.RetryCounter.Reset();
@@ -422,7 +422,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else if (readerCommand.Command == CommandType.READ_SINGLE_WORD)
             {
-                if (readerCommand.Result == CommandResult.SUCCESS)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     // Each word is kept as hyphen-separated hex, as BitConverter.ToString formats
                     // it, for the memory dump.
@@ -440,7 +440,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         this._bMemoryBlock = 0;
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
-                        currentCommand.ErrorOccured(ReaderError.FLUSH_MEMORY, "");
+                        currentCommand.ErrorOccured(ReaderError.ReadChip_Flush_RetryCounterFull, "");
                         currentCommand.ChangeState(LookForChipState.Instance);
                         currentCommand.RetryCounter.Reset();
                     }
@@ -450,7 +450,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else if (readerCommand.Command == CommandType.READ_MEASURE_DATA)
             {
-                if (readerCommand.Result == CommandResult.SUCCESS)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     var data = ReaderTools.GetResponseData(readerCommand);
                     currentCommand.CurrentChip.MemoryDumpItems.Add(BitConverter.ToString(data.ToArray()));
@@ -493,7 +493,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         {
                             currentCommand.CurrentChip.Reset();
                             currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
-                            currentCommand.ErrorOccured(ReaderError.READ_MEASUREMENT, "");
+                            currentCommand.ErrorOccured(ReaderError.ReadChip_Read_RetryCounterFull, "");
                             currentCommand.ChangeState(LookForChipState.Instance);
                         }
                     }
@@ -506,7 +506,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     {
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
-                        currentCommand.ErrorOccured(ReaderError.READ_MEASUREMENT, readerCommand.Result.ToString());
+                        currentCommand.ErrorOccured(ReaderError.ReadChip_Read_RetryCounterFull, readerCommand.Result.ToString());
                         currentCommand.ChangeState(LookForChipState.Instance);
                     }
                 }
@@ -524,7 +524,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 // Any other reply is reported as unknown; only a lost reader goes back to the
                 // reader search, anything else to the chip search.
-                currentCommand.ErrorOccured(ReaderError.UNKNOWN, readerCommand.Command.ToString());
+                currentCommand.ErrorOccured(ReaderError.ReadChip_Not_Implemented_Command, readerCommand.Command.ToString());
                 if (readerCommand.Result == CommandResult.ERR_READER_LOST)
                 {
                     currentCommand.ChangeState(LookForReaderState.Instance);
@@ -696,10 +696,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 if (realBits[i])
                 {
-                    // realBits.Count - 1 - 7 equals index 7 only for an 8-bit array; for the
-                    // 128-bit block the comparison never matches, so the sign step below does not
-                    // run.
-                    if (i == realBits.Count - 1 - 7)
+                    // Index 0 is the top bit of the voltage byte, its sign.
+                    if (i == 0)
                     {
                         firstBitSet = true;
                     }

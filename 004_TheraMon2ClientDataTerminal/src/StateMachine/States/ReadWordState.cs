@@ -210,7 +210,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.READ_SINGLE_WORD)
             {
-                if (readerCommand.Result == CommandResult.SUCCESS)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     currentCommand.RetryCounter.Reset();
                     var data = ReaderTools.GetResponseData(readerCommand);

@@ -141,7 +141,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.READ_SINGLE_WORD)
             {
-                if (readerCommand.Result == CommandResult.CORRECT)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     trc.RetryCounter.Reset();
                     var data = ReaderTools.GetResponseData(readerCommand);
@@ -191,7 +191,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         trc.CurrentChip.Reset();
                         trc.ChipPresent(trc.CurrentChip.Number, trc.CurrentChip.PointerMismatch,
                             trc.CurrentChip);
-                        trc.ErrorOccured(ReaderError.Destination, readerCommand.Result.ToString());
+                        trc.ErrorOccured(ReaderError.FirstPointer_Read_RetryCounterFull, readerCommand.Result.ToString());
                         trc.ChangeState(LookForChipState.Instance);
                         trc.FirstPointerSet(true, "");
                     }
@@ -201,7 +201,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else if (readerCommand.Command == CommandType.WRITE_SINGLE_WORD)
             {
-                if (readerCommand.Result == CommandResult.CORRECT)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     trc.RetryCounter.Reset();
                     _step = Step.SoftReset;
@@ -215,7 +215,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         trc.CurrentChip.Reset();
                         trc.ChipPresent(trc.CurrentChip.Number, trc.CurrentChip.PointerMismatch,
                             trc.CurrentChip);
-                        trc.ErrorOccured(ReaderError.Write, readerCommand.Result.ToString());
+                        trc.ErrorOccured(ReaderError.FirstPointer_WriteFailed, readerCommand.Result.ToString());
                         trc.ChangeState(LookForChipState.Instance);
                         trc.FirstPointerSet(true, "");
                     }
@@ -236,7 +236,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else
             {
-                trc.ErrorOccured(ReaderError.Command, readerCommand.Command.ToString());
+                trc.ErrorOccured(ReaderError.FirstPointer_Not_Implemented_Command, readerCommand.Command.ToString());
                 if (readerCommand.Result == CommandResult.ERR_READER_LOST)
                 {
                     trc.ChangeState(LookForReaderState.Instance);

@@ -121,7 +121,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 // An unexpected reply ends the sequence; the state left depends on whether the
                 // reader was lost.
-                trc.ErrorOccured(ReaderError.SoftReset, readerCommand.Command.ToString());
+                trc.ErrorOccured(ReaderError.SoftReset_Not_Implemented, readerCommand.Command.ToString());
                 if (readerCommand.Result == CommandResult.ERR_READER_LOST)
                 {
                     trc.ChangeState(LookForReaderState.Instance);

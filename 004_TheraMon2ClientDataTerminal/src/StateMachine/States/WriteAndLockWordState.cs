@@ -127,7 +127,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.WRITE_SINGLE_WORD)
             {
-                if (readerCommand.Result == CommandResult.CORRECT)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     trc.RetryCounter.Reset();
                     _step = Step.Lock;
@@ -154,7 +154,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 // The lock is retried with its own count, which was reset once the write
                 // succeeded.
-                if (readerCommand.Result == CommandResult.CORRECT)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     trc.RetryCounter.Reset();
                     _step = Step.Done;

@@ -119,7 +119,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.WRITE_SINGLE_WORD)
             {
-                if (readerCommand.Result == CommandResult.CORRECT)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     trc.RetryCounter.Reset();
                     _step = Step.Done;
