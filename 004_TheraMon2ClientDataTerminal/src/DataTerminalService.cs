@@ -151,8 +151,13 @@ namespace TheraMon2Client.DataTerminal
             _command.ChangeState(SetFirstPointerState.Instance);
         }
 
+        /// <summary>
+        /// The chip is forgotten first, so the chip on the reader is read afresh (an activation
+        /// done meanwhile included).
+        /// </summary>
         public void LookForChip()
         {
+            _command.ResetChip();
             _command.ChangeState(LookForChipState.Instance);
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the TheraMon webservice, a server we cannot have: a small HTTP server on 127.0.0.1
 // that answers every request of the client's CommunicationService, and the test report page the
-// technician's view opens. Instances (access codes) and patients come from data.xml; chips,
-// uploads, analyses, first-pointer confirmations and logs are kept in memory while it runs.
+// technician's view opens. Instances (access codes), patients and chips registered before come
+// from data.xml; chips, uploads, analyses, first-pointer confirmations and logs are kept in memory
+// while it runs.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -34,6 +35,21 @@ namespace TheraMonServer
         public Server(string dataFile)
         {
             _data = XElement.Load(dataFile);
+            foreach (var instance in _data.Elements("Instance"))
+            {
+                var chips = _chips[(string)instance.Attribute("TenantId")] = new Dictionary<string, ChipRecord>();
+                foreach (var element in instance.Elements("Chip"))
+                {
+                    var form = new NameValueCollection();
+                    foreach (var attribute in element.Attributes())
+                    {
+                        form.Add(attribute.Name.LocalName, attribute.Value);
+                    }
+
+                    var chip = chips[form["Serial"]] = new ChipRecord { Id = Guid.Parse(form["Id"]), Serial = form["Serial"] };
+                    chip.Fill(form);
+                }
+            }
         }
 
         /// <summary>
@@ -126,12 +142,7 @@ namespace TheraMonServer
         {
             var form = request.HttpMethod == "POST" && path != "/api/chip/upload" ? ReadForm(request) : new NameValueCollection();
             var serial = request.QueryString["serial"] ?? form["Serial"];
-            Dictionary<string, ChipRecord> chips;
-            if (!_chips.TryGetValue((string)instance.Attribute("TenantId"), out chips))
-            {
-                _chips[(string)instance.Attribute("TenantId")] = chips = new Dictionary<string, ChipRecord>();
-            }
-
+            var chips = _chips[(string)instance.Attribute("TenantId")];
             ChipRecord chip = null;
             if (serial != null)
             {
