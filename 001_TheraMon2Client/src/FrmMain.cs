@@ -460,6 +460,8 @@ namespace TheraMon2Client
                 // and number or date formats agree.
                 Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(cCulture);
                 Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(cCulture);
+                // The reader service reports on threads of its own.
+                this._dataTerminalService.SetCulture(CultureInfo.GetCultureInfo(cCulture));
                 // Other views receive the new language on channel 10 under the key "language" and
                 // translate themselves.
                 this.Send(10, new KeyValuePair<string, object>("language", cCulture));

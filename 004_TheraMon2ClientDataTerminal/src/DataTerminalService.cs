@@ -29,7 +29,6 @@ namespace TheraMon2Client.DataTerminal
         private int _interval = 50;
         private bool _running;
         private int _silentTicks;
-        private CultureInfo _culture;
 
         public event EventHandler<ReaderPresentEventArgs> OnReaderPresentChanged;
         public event EventHandler<FieldForceChangedEventArgs> OnFieldForceChanged;
@@ -82,11 +81,6 @@ namespace TheraMon2Client.DataTerminal
                     return;
                 }
 
-                if (_culture != null)
-                {
-                    Thread.CurrentThread.CurrentUICulture = _culture;
-                }
-
                 var search = _command.CurrentState as LookForReaderState;
                 if (search == null || !search.IsTryingPort())
                 {
@@ -137,9 +131,13 @@ namespace TheraMon2Client.DataTerminal
             }
         }
 
+        /// <summary>
+        /// The reader's texts and events come on threads that are not the caller's (the timer's,
+        /// the serial port's), so the culture becomes the default of every thread.
+        /// </summary>
         public void SetCulture(CultureInfo culture)
         {
-            _culture = culture;
+            CultureInfo.DefaultThreadCurrentUICulture = culture;
         }
 
         /// <summary>

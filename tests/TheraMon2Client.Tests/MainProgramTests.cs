@@ -155,7 +155,7 @@ namespace TheraMon2Client.Tests
         }
 
         [Fact]
-        public void ChosenLanguageIsSavedAndPublished()
+        public void ChosenLanguageIsSavedPublishedAndShown()
         {
             var published = new List<string>();
             this.Subscribe(MessageType.LanguageChanged, message => published.Add(message.GetValue<string>("language")));
@@ -165,7 +165,10 @@ namespace TheraMon2Client.Tests
 
             Assert.Equal("en", Settings.Default.Languange);
             Assert.Equal("en", published.Last());
+            Assert.Equal("File", Ui.Field<ToolStripMenuItem>(_main, "mnuFiles").Text);
+            Assert.Equal("Connect to ALDATIA server", Ui.Find<Label>(Content(), "lblTitle").Text);
             Ui.Run(() => Ui.Field<ToolStripComboBox>(_main, "comboBoxLanguage").SelectedIndex = 0);
+            Assert.Equal("Mit ALDATIA-Server verbinden", Ui.Find<Label>(Content(), "lblTitle").Text);
         }
 
         [Fact]

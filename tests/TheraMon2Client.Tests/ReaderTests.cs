@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TheraMon2Client.DataTerminal;
@@ -31,6 +32,7 @@ namespace TheraMon2Client.Tests
                 RedirectStandardOutput = true
             });
             _standIn.StandardOutput.ReadLine();
+            Service.SetCulture(CultureInfo.GetCultureInfo("de"));
             SerialPump.Start(Service);
             Events.Wait<ReaderPresentEventArgs>(h => Service.OnReaderPresentChanged += h, h => Service.OnReaderPresentChanged -= h, e => e.ReaderIsPresent, Service.StartReader, 30);
         }
