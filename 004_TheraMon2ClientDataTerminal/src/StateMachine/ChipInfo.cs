@@ -1,39 +1,18 @@
 using System.Collections.Generic;
 using TheraMon2Client.DataTerminal.Interfaces;
+using TheraMon2Client.DataTerminal.Interfaces.Events;
 
 namespace TheraMon2Client.DataTerminal.StateMachine
 {
     /// <summary>
-    /// What the states have learnt about the chip on the reader: its number, the activation and
-    /// calibration words, the pointers of the last status and the items read so far.
+    /// What the states have learnt about the chip on the reader: the fields its snapshot
+    /// ReaderDataChipInfo reports, its id bytes and the items read so far.
     /// </summary>
-    public class ChipInfo
+    public class ChipInfo : ReaderDataChipInfo
     {
-        public string Number { get; set; }
         public List<byte> Id { get; set; }
-
-        public int PointerLower { get; set; }
-        public int PointerUpper { get; set; }
-        public int PointerCurrent { get; set; }
-        public int PointerLowerOriginal { get; set; }
-        public int PointerUpperOriginal { get; set; }
-
-        public bool LastReadingSuccess { get; set; }
-
-        public List<string> UserMemoryItems { get; set; }
         public List<string> MemoryDumpItems { get; set; }
         public List<ReaderMeasureItem> ReadItems { get; set; }
-
-        public int TemperatureOffset { get; set; }
-        public decimal TemperatureIncrease { get; set; }
-        public decimal TemperatureVoltageCompensation { get; set; }
-        public int VoltageOffset { get; set; }
-        public decimal VoltageIncrease { get; set; }
-
-        public bool SamplingActivated { get; set; }
-        public bool PointerUsed { get; set; }
-        public bool PointerMismatch { get; set; }
-        public bool PointerOverflow { get; set; }
 
         public ChipInfo()
         {
