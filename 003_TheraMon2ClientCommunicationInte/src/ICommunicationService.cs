@@ -142,7 +142,7 @@ namespace TheraMon2Client.Communication.Interfaces
         /// Start or finish the analyze of a chip data set
         /// </summary>
         /// <param name="serial">Serial of the chip to analyze</param>
-        /// <returns>When 0 is returned, the chip has finished processing; otherwise its still processing (current progress)</returns>
+        /// <returns>Ticks of the test date the server set, which the caller writes to the chip; -1 when the analysis failed</returns>
         long AnalyzeChipDataSetTest(string serial);
 
         /// <summary>
