@@ -99,6 +99,8 @@ namespace TheraMonServer
         {
             var request = context.Request;
             var response = context.Response;
+            // Mono's HttpWebRequest hangs on a pooled connection the listener closed after idling
+            response.KeepAlive = false;
             try
             {
                 var path = request.Url.AbsolutePath.TrimEnd('/').ToLowerInvariant();

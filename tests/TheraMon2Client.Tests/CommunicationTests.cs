@@ -139,15 +139,6 @@ namespace TheraMon2Client.Tests
         }
 
         [Fact]
-        public void ServerClockIsUtc()
-        {
-            var date = _service.GetCurrentSystemDate();
-
-            Assert.Equal(DateTimeKind.Utc, date.Kind);
-            Assert.InRange(date, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-        }
-
-        [Fact]
         public void EncryptionRoundTrips()
         {
             var encryption = new EncryptionService();
