@@ -85,7 +85,9 @@ namespace TheraMon2Client.Communication
                 ms.Position = 0;
                 using (GZipStream zip = new GZipStream(ms, CompressionMode.Decompress))
                 {
-                    zip.Read(buffer, 0, buffer.Length);
+                    // One read may return only a part of the text, so it reads until all is there.
+                    for (int offset = 0, read = 1; offset < buffer.Length && read > 0; offset += read)
+                        read = zip.Read(buffer, offset, buffer.Length - offset);
                 }
 
                 return Encoding.UTF8.GetString(buffer);

@@ -12,7 +12,7 @@ namespace TheraMon2Client.Communication
             Proxy = wp;
         }
 
-        int _oldTimeOut; 
+        int _oldTimeOut = 5000; 
 
         protected override WebRequest GetWebRequest(Uri address)
         {
@@ -21,7 +21,7 @@ namespace TheraMon2Client.Communication
             return request;
         }
 
-        public int TimeOut { get; set; }
+        public int TimeOut { get; set; } = 5000;
 
         public void SetTempTimeOut(int timeout)
         {
