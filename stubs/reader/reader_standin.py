@@ -71,6 +71,7 @@ class Chip:
         self.field = data.get('field', 3)
         self.mismatch = data.get('mismatch', False)
         self.damaged = set(data.get('damaged', []))
+        self.damaged_words = set(data.get('damagedWords', []))
         self.words = [bytearray(16) for _ in range(16)]
         self.locked = set(data.get('locked', []))
         cal = data['calibration']
@@ -146,6 +147,8 @@ class Reader:
         if name == 'INVENTORY':
             return OK, b'\x00\x00' + bytes(reversed(bytes.fromhex(chip.serial.replace('-', ''))))
         if name == 'READ_SINGLE_WORD':
+            if payload[0] in chip.damaged_words:
+                return READ_FAILED, b''
             return OK, b'\x00' + bytes(chip.words[payload[0]])
         if name == 'WRITE_SINGLE_WORD':
             if payload[0] in chip.locked:

@@ -8,6 +8,7 @@ using TheraMon2Client.DataTerminal;
 using TheraMon2Client.DataTerminal.Interfaces;
 using TheraMon2Client.DataTerminal.Interfaces.Events;
 using TheraMon2Client.DataTerminal.Reader;
+using TheraMon2Client.DataTerminal.StateMachine;
 using TheraMon2Client.StandIn;
 using Xunit;
 
@@ -198,6 +199,55 @@ namespace TheraMon2Client.Tests
         }
 
         [Fact]
+        public void ReadAndLockOfAChipThatIsGoneFailOnce()
+        {
+            _reader.Place("blank");
+            WaitFor<FieldForceChangedEventArgs>(h => _service.OnFieldForceChanged += h, h => _service.OnFieldForceChanged -= h, e => e.Force == 0, () => _reader.Control("remove"));
+
+            var read = WaitFor<WordReadEventArgs>(h => _service.OnWordRead += h, h => _service.OnWordRead -= h, e => true, () => _service.ReadWord("Calibration", 2));
+            Assert.Throws<TimeoutException>(() => WaitFor<WordReadEventArgs>(h => _service.OnWordRead += h, h => _service.OnWordRead -= h, e => true, () => { }, 2));
+            var locked = WaitFor<LockedEventArgs>(h => _service.OnLocked += h, h => _service.OnLocked -= h, e => true, () => _service.LockWord("SetOEM", 5));
+            Assert.Throws<TimeoutException>(() => WaitFor<LockedEventArgs>(h => _service.OnLocked += h, h => _service.OnLocked -= h, e => true, () => { }, 2));
+
+            Assert.True(read.HasError);
+            Assert.True(locked.HasError);
+        }
+
+        [Fact]
+        public void ChipWithAnUnreadableActivationWordIsGivenUpAndTheSearchGoesOn()
+        {
+            WaitFor<FieldForceChangedEventArgs>(h => _service.OnFieldForceChanged += h, h => _service.OnFieldForceChanged -= h, e => e.Force == 0, () =>
+            {
+                _reader.Control("remove");
+                _service.LookForChip();
+            });
+
+            var givenUp = WaitFor<ChipPresentEventArgs>(h => _service.OnChipPresentChanged += h, h => _service.OnChipPresentChanged -= h, e => true, () => _reader.Control("place worn"));
+            var gone = WaitFor<FieldForceChangedEventArgs>(h => _service.OnFieldForceChanged += h, h => _service.OnFieldForceChanged -= h, e => e.Force == 0, () => _reader.Control("remove"));
+
+            Assert.Equal("", givenUp.ChipId);
+            Assert.Equal(0, gone.Force);
+        }
+
+        [Fact]
+        public void ReaderWithoutAPortFailsEachCommandAndItsReplacementReachesTheStates()
+        {
+            var reader = new Reader(115200);
+            var command = new TheramonReaderCommand(new Reader(115200)) { Reader = reader };
+            var failed = new List<ReaderCommand>();
+            reader.ReaderResponse += (sender, e) => failed.Add(e.Command);
+            command.CurrentReaderCommand = new ReaderCommand(CommandType.GET_STATUS, new List<byte>());
+
+            reader.SendCommand(new ReaderCommand(CommandType.INVENTORY, new List<byte>()));
+            reader.SendCommand(new ReaderCommand(CommandType.GET_STATUS, new List<byte>()));
+
+            Assert.Equal(new[] { CommandType.INVENTORY, CommandType.GET_STATUS }, failed.Select(c => c.Command).ToArray());
+            Assert.All(failed, c => Assert.Equal(CommandResult.ERR_READER_LOST, c.Result));
+            Assert.Equal(0, reader.InQueue);
+            Assert.Null(command.CurrentReaderCommand);
+        }
+
+        [Fact]
         public void FramesCarryLengthCrcAndChecksum()
         {
             var inventory = new ReaderCommand(CommandType.INVENTORY, new List<byte>()).Request;
@@ -228,6 +278,12 @@ namespace TheraMon2Client.Tests
             Assert.Equal(new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 }, ReaderTools.GetResponseData(inventory));
             Assert.Equal(CommandResult.UNKNOWN, shortReply.Result);
             Assert.Empty(ReaderTools.GetResponseData(shortReply));
+            foreach (var type in new[] { CommandType.INVENTORY, CommandType.GET_STATUS, CommandType.READ_SINGLE_WORD, CommandType.READ_MEASURE_DATA })
+            {
+                var cut = new ReaderCommand(type, new List<byte>());
+                cut.Response.AddRange(new byte[] { 0x02, 0x0C, 0x88, 0x00, 0, 1, 2, 3, 4, 5, 0x00, 0x03 });
+                Assert.Empty(ReaderTools.GetResponseData(cut));
+            }
         }
 
         /// <summary>

@@ -8,8 +8,8 @@ namespace TheraMon2Client.DataTerminal.Reader
 {
     /// <summary>
     /// Serial link to the reader that keeps one command on the wire at a time. The head of _queue
-    /// is the command awaiting a reply, and it is dequeued only when a reply or a port error
-    /// arrives.
+    /// is the command awaiting a reply, and it is dequeued when a reply or a port error arrives,
+    /// or when it cannot be sent.
     /// </summary>
     public class Reader
     {
@@ -36,6 +36,12 @@ namespace TheraMon2Client.DataTerminal.Reader
         /// split over several events.
         /// </summary>
         private List<byte> _buffer;
+        /// <summary>
+        /// Guards _queue and _buffer, which the serial event thread and the senders' threads share.
+        /// Replies are raised outside it, because their handlers send and wait on the UI; only the
+        /// lost-reader failures of a send, which no state handles, are raised inside it.
+        /// </summary>
+        private readonly object _lock = new object();
 
         private int _iBaud;
         private Parity _eParity;
@@ -83,8 +89,11 @@ namespace TheraMon2Client.DataTerminal.Reader
         /// </summary>
         private void ComPortDisposed(object sender, EventArgs e)
         {
-            _queue.Clear();
-            _buffer.Clear();
+            lock (_lock)
+            {
+                _queue.Clear();
+                _buffer.Clear();
+            }
         }
 
         #region Port Methods
@@ -154,8 +163,11 @@ namespace TheraMon2Client.DataTerminal.Reader
 
                 // Commands and partial bytes from an earlier session are dropped so they are not
                 // matched to replies on the new port.
-                _queue.Clear();
-                _buffer.Clear();
+                lock (_lock)
+                {
+                    _queue.Clear();
+                    _buffer.Clear();
+                }
                 OnReaderMessage("Port opened...");
             }
             catch (Exception e)
@@ -184,8 +196,11 @@ namespace TheraMon2Client.DataTerminal.Reader
 
                     }
 
-                    _queue.Clear();
-                    _buffer.Clear();
+                    lock (_lock)
+                    {
+                        _queue.Clear();
+                        _buffer.Clear();
+                    }
                     OnReaderMessage("Port closed...");
                 }
                 catch (Exception e)
@@ -205,16 +220,22 @@ namespace TheraMon2Client.DataTerminal.Reader
 
             try
             {
-                if (_queue != null && _queue.Count > 0)
+                ReaderCommand command = null;
+                lock (_lock)
                 {
-                    ReaderCommand command = _queue.Dequeue();
+                    if (_queue != null && _queue.Count > 0)
+                        command = _queue.Dequeue();
+                }
+
+                if (command != null)
+                {
                     command.ReaderSuccess = false;
                     command.SerialErrorType = e.EventType;
                     OnReaderResponse(command);
                 }
                 else
                 {
-                    ReaderCommand command = new ReaderCommand(CommandType.READER_GENERAL_ERROR_COMMAND, new List<byte>());
+                    command = new ReaderCommand(CommandType.READER_GENERAL_ERROR_COMMAND, new List<byte>());
                     command.Result = CommandResult.ERR_READER_GENERAL_ERROR;
                     command.ReaderSuccess = false;
                     OnReaderResponse(command);
@@ -227,7 +248,8 @@ namespace TheraMon2Client.DataTerminal.Reader
             }
             finally
             {                
-                _buffer.Clear();
+                lock (_lock)
+                    _buffer.Clear();
             }
 
             // Sends the next queued command, since the failed one no longer holds the wire.
@@ -254,35 +276,41 @@ namespace TheraMon2Client.DataTerminal.Reader
 
             try
             {
-                while (_comPort.BytesToRead > 0)
-                    _buffer.Add((byte)_comPort.ReadByte());
-
-                // A reply is complete only when the last byte read is 3. If more bytes follow the
-                // 3 in the same read, it waits for a later 3 and they all go into one reply.
-                if (_buffer.Count > 0 && _buffer[_buffer.Count - 1] == 3)
+                ReaderCommand command = null;
+                lock (_lock)
                 {
-                    if (_queue != null && _queue.Count > 0)
+                    while (_comPort.BytesToRead > 0)
+                        _buffer.Add((byte)_comPort.ReadByte());
+
+                    // A reply is complete only when the last byte read is 3. If more bytes follow
+                    // the 3 in the same read, it waits for a later 3 and they all go into one
+                    // reply.
+                    if (_buffer.Count > 0 && _buffer[_buffer.Count - 1] == 3)
                     {
-                        // Replies are matched to commands by order alone. The oldest queued
-                        // command takes this reply.
-                        ReaderCommand command = _queue.Dequeue();
+                        if (_queue != null && _queue.Count > 0)
+                        {
+                            // Replies are matched to commands by order alone. The oldest queued
+                            // command takes this reply.
+                            command = _queue.Dequeue();
 
-                        command.ReaderSuccess = true;
+                            command.ReaderSuccess = true;
 
-                        // copy response from buffer
-                        command.Response.AddRange(_buffer);
+                            // copy response from buffer
+                            command.Response.AddRange(_buffer);
+                        }
+                        else
+                        {
+                            // Bytes that end in 3 but match no queued command are reported as a
+                            // hex string and thrown away.
+                            OnReaderMessage("Data received without command: " + BitConverter.ToString(_buffer.ToArray(), 0));
+                        }
 
-                        OnReaderResponse(command);
-                        _buffer.Clear();
-                    }
-                    else
-                    {
-                        // Bytes that end in 3 but match no queued command are reported as a hex
-                        // string and thrown away.
-                        OnReaderMessage("Data received without command: " + BitConverter.ToString(_buffer.ToArray(), 0));
                         _buffer.Clear();
                     }
                 }
+
+                if (command != null)
+                    OnReaderResponse(command);
             }
             catch
             {
@@ -303,8 +331,11 @@ namespace TheraMon2Client.DataTerminal.Reader
         {
             try
             {
-                if (_queue != null)
-                    _queue.Clear();
+                lock (_lock)
+                {
+                    if (_queue != null)
+                        _queue.Clear();
+                }
             }
             catch (Exception e)
             {
@@ -322,43 +353,48 @@ namespace TheraMon2Client.DataTerminal.Reader
             {
                 if (_queue != null)
                 {
-                    // put command in queue
-                    _queue.Enqueue(command);
-
-                    // see if we can send it now, or if we have to wait
-                    if (_queue.Count == 1)
+                    lock (_lock)
                     {
-                        // options are sending the command write, or return an error message from queue
-                        try
+                        // put command in queue
+                        _queue.Enqueue(command);
+
+                        // see if we can send it now, or if we have to wait
+                        if (_queue.Count == 1)
                         {
-                            // Only writes when this command is the only one queued. Otherwise the
-                            // reply to the earlier command triggers SendQueue later.
-                            if (_comPort.IsOpen)
+                            // options are sending the command write, or return an error message from queue
+                            try
                             {
-                                OnReaderMessage("Send command WRITE " + command.Command.ToString());
-                                _comPort.Write(command.Request.ToArray(), 0, command.Request.Count);
+                                // Only writes when this command is the only one queued. Otherwise the
+                                // reply to the earlier command triggers SendQueue later.
+                                if (_comPort.IsOpen)
+                                {
+                                    OnReaderMessage("Send command WRITE " + command.Command.ToString());
+                                    _comPort.Write(command.Request.ToArray(), 0, command.Request.Count);
+                                }
+                                else if (command != null)
+                                {
+                                    // If the port is closed, the command fails and leaves the queue,
+                                    // so later commands are sent again.
+                                    _queue.Dequeue();
+                                    command.Result = CommandResult.ERR_READER_LOST;
+                                    command.ReaderSuccess = false;
+                                    OnReaderResponse(command);
+                                }
                             }
-                            else if (command != null)
+                            catch
                             {
-                                // If the port is closed, the command fails but stays in the queue,
-                                // so later commands only queue up behind it.
-                                command.Result = CommandResult.ERR_READER_LOST;
-                                command.ReaderSuccess = false;
-                                OnReaderResponse(command);
+                                if (command != null)
+                                {
+                                    _queue.Dequeue();
+                                    command.Result = CommandResult.ERR_READER_LOST;
+                                    command.ReaderSuccess = false;
+                                    OnReaderResponse(command);
+                                }
                             }
                         }
-                        catch
-                        {
-                            if (command != null)
-                            {
-                                command.Result = CommandResult.ERR_READER_LOST;
-                                command.ReaderSuccess = false;
-                                OnReaderResponse(command);
-                            }
-                        }
+                        else
+                            OnReaderMessage("Command queued " + command.Command.ToString());
                     }
-                    else
-                        OnReaderMessage("Command queued " + command.Command.ToString());
                 }
             }
             catch
@@ -382,25 +418,28 @@ namespace TheraMon2Client.DataTerminal.Reader
         {
             OnReaderMessage("Send queue");
 
-            if (_queue != null && _queue.Count > 0)
+            lock (_lock)
             {
-                ReaderCommand command = _queue.Peek(); // we'll Dequeue when we get the response
-                try
+                if (_queue != null && _queue.Count > 0)
                 {
-                    OnReaderMessage("Send queue command: " + command.Command.ToString());
-                    _comPort.Write(command.Request.ToArray(), 0, command.Request.Count);
-                }
-                catch
-                {
-                    // A failed write drops every pending command, but only the head command gets a
-                    // failure response.
-                    _queue.Clear();
-
-                    if (command != null)
+                    ReaderCommand command = _queue.Peek(); // we'll Dequeue when we get the response
+                    try
                     {
-                        command.Result = CommandResult.ERR_READER_LOST;
-                        command.ReaderSuccess = false;
-                        OnReaderResponse(command);
+                        OnReaderMessage("Send queue command: " + command.Command.ToString());
+                        _comPort.Write(command.Request.ToArray(), 0, command.Request.Count);
+                    }
+                    catch
+                    {
+                        // A failed write drops every pending command, but only the head command gets a
+                        // failure response.
+                        _queue.Clear();
+
+                        if (command != null)
+                        {
+                            command.Result = CommandResult.ERR_READER_LOST;
+                            command.ReaderSuccess = false;
+                            OnReaderResponse(command);
+                        }
                     }
                 }
             }

@@ -423,8 +423,8 @@ namespace TheraMon2Client.DataTerminal.Reader
         }
 
         /// <summary>
-        /// Replies must hold more than 10 bytes or an empty list comes back. The bytes are reversed
-        /// so the data reads most-significant first.
+        /// A reply too short to hold its data gives an empty list. The bytes are reversed so the
+        /// data reads most-significant first.
         /// </summary>
         public static List<byte> GetResponseData(ReaderCommand command)
         {
@@ -432,9 +432,7 @@ namespace TheraMon2Client.DataTerminal.Reader
 
             if (command.Command == CommandType.INVENTORY)
             {
-                // A reply of 11 to 13 bytes passes this check but makes the loop below throw,
-                // because it reads up to index 13.
-                if (command.Response.Count > 10)
+                if (command.Response.Count > 13)
                 {
                     for (int i = 6; i < 14; i++)
                     {
@@ -451,9 +449,7 @@ namespace TheraMon2Client.DataTerminal.Reader
             }
             if (command.Command == CommandType.READ_SINGLE_WORD)
             {
-                // This reads up to index 20, so a reply shorter than 21 bytes throws despite
-                // passing the count check.
-                if (command.Response.Count > 10)
+                if (command.Response.Count > 20)
                 {
                     for (int i = 5; i < 21; i++)
                     {
@@ -472,7 +468,7 @@ namespace TheraMon2Client.DataTerminal.Reader
 
             if (command.Command == CommandType.GET_STATUS)
             {
-                if (command.Response.Count > 10)
+                if (command.Response.Count > 12)
                 {
                     for (int i = 5; i < 13; i++)
                     {
@@ -490,7 +486,7 @@ namespace TheraMon2Client.DataTerminal.Reader
             }
             if (command.Command == CommandType.READ_MEASURE_DATA)
             {
-                if (command.Response.Count > 10)
+                if (command.Response.Count > 20)
                 {
                     for (int i = 5; i < 21; i++)
                     {

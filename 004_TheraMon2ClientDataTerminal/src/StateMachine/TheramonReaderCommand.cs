@@ -58,8 +58,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine
         private void ChangeLanguage(EventMessage message)
         {
             // _reader can be replaced or cleared through the Reader property after construction,
-            // hence the check. The event handlers were attached only to the reader passed in, so a
-            // replacement reader is not wired to ReaderReaderResponse.
+            // hence the check.
             if(_reader!=null)
             {
                 _reader.SetLanguage(message.GetValue<String>("language"));
@@ -92,10 +91,28 @@ namespace TheraMon2Client.DataTerminal.StateMachine
 
         private Reader.Reader _reader;
 
+        /// <summary>
+        /// A replacement reader takes over the handlers, so its responses reach the states and the
+        /// old reader's no longer do.
+        /// </summary>
         public Reader.Reader Reader
         {
             get { return _reader; }
-            set { _reader = value; }
+            set
+            {
+                if (_reader != null)
+                {
+                    _reader.ReaderResponse -= ReaderReaderResponse;
+                    _reader.ReaderMessage -= ReaderReaderMessage;
+                }
+
+                _reader = value;
+                if (_reader != null)
+                {
+                    _reader.ReaderResponse += ReaderReaderResponse;
+                    _reader.ReaderMessage += ReaderReaderMessage;
+                }
+            }
         }
 
         /// <summary>

@@ -177,9 +177,11 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     c.RetryCounter.Increase();
                     // Once retries run out, the chip is reset and re-reported, and activation is
-                    // reported as failed. The step stays ReadWord.
+                    // reported as failed once; the state then rests until the next request.
                     if (c.RetryCounter.Value > _retryLimit)
                     {
+                        c.RetryCounter.Reset();
+                        _step = Step.Idle;
                         c.CurrentChip.Reset();
                         c.ChipPresent(c.CurrentChip.Number, c.CurrentChip.PointerMismatch, c.CurrentChip);
                         c.Activated(true);
@@ -202,6 +204,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     if (c.RetryCounter.Value > _retryLimit)
                     {
                         c.RetryCounter.Reset();
+                        _step = Step.Idle;
                         c.CurrentChip.Reset();
                         c.ChipPresent(c.CurrentChip.Number, c.CurrentChip.PointerMismatch, c.CurrentChip);
                         c.Activated(true);

@@ -137,10 +137,11 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     c.RetryCounter.Increase();
                     // After the retry limit is exceeded the counter is reset, so a later lock
-                    // attempt starts fresh.
+                    // attempt starts fresh, and the state rests until the next request.
                     if (c.RetryCounter.Value > _retryLimit)
                     {
                         c.RetryCounter.Reset();
+                        _step = Step.Idle;
                         c.CurrentChip.Reset();
                         c.ChipPresent(c.CurrentChip.Number, c.CurrentChip.PointerMismatch, c.CurrentChip);
                         c.Locked(_type, true);

@@ -248,10 +248,11 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         c.RetryCounter.Increase();
                         if (c.RetryCounter.Value > _retryLimit)
                         {
+                            // The search starts over with an inventory and fresh retries.
+                            c.RetryCounter.Reset();
+                            _step = Step.CheckChipPresent;
                             c.CurrentChip.Reset();
                             c.ChipPresent(c.CurrentChip.Number, c.CurrentChip.PointerMismatch, c.CurrentChip);
-                            // Re-entering its own singleton state restarts Enter, but _step is not
-                            // reset there, so the same read is tried again.
                             c.ChangeState(LookForChipState.Instance);
                         }
                     }
@@ -270,6 +271,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         c.RetryCounter.Increase();
                         if (c.RetryCounter.Value > _retryLimit)
                         {
+                            c.RetryCounter.Reset();
+                            _step = Step.CheckChipPresent;
                             c.CurrentChip.Reset();
                             c.ChipPresent(c.CurrentChip.Number, c.CurrentChip.PointerMismatch, c.CurrentChip);
                             c.ChangeState(LookForChipState.Instance);

@@ -386,10 +386,11 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 else
                 {
                     currentCommand.RetryCounter.Increase();
-                    // Retries continue until ReaderRetryLimit is exceeded; the counter is not
-                    // reset on giving up here, and Enter leaves it alone too.
+                    // Retries continue until ReaderRetryLimit is exceeded; giving up resets the
+                    // counter, so the chip search that follows gets its own retries.
                     if (currentCommand.RetryCounter.Value > this._retryLimit)
                     {
+                        currentCommand.RetryCounter.Reset();
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
                         currentCommand.ErrorOccured(ReaderError.ReadChip_Flush_RetryCounterFull, "");
@@ -491,6 +492,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                         currentCommand.CurrentChip.LastReadingSuccess = false;
                         if (currentCommand.RetryCounter.Value > this._retryLimit)
                         {
+                            currentCommand.RetryCounter.Reset();
                             currentCommand.CurrentChip.Reset();
                             currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
                             currentCommand.ErrorOccured(ReaderError.ReadChip_Read_RetryCounterFull, "");
@@ -504,6 +506,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     currentCommand.CurrentChip.LastReadingSuccess = false;
                     if (currentCommand.RetryCounter.Value > this._retryLimit)
                     {
+                        currentCommand.RetryCounter.Reset();
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
                         currentCommand.ErrorOccured(ReaderError.ReadChip_Read_RetryCounterFull, readerCommand.Result.ToString());
@@ -573,8 +576,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 if (this._iCountRead == 0 && this._iSumToRead == 0)
                 {
                     // The total is fixed once, on the first call: with lower 950 and upper 5 this
-                    // gives 959 - 950 + 5 = 14.
-                    this._iSumToRead = 959 - currentCommand.CurrentChip.PointerLower;
+                    // gives blocks 950 to 959 and 0 to 4, 960 - 950 + 5 = 15.
+                    this._iSumToRead = 960 - currentCommand.CurrentChip.PointerLower;
                     this._iSumToRead += currentCommand.CurrentChip.PointerUpper;
                 }
 

@@ -223,10 +223,12 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 else
                 {
                     currentCommand.RetryCounter.Increase();
-                    // Once retries exceed the limit, failure is reported, yet the step stays
-                    // ReadWord, so reads keep being sent.
+                    // Once retries exceed the limit, failure is reported once: the counter starts
+                    // afresh and the state rests until the next request.
                     if (currentCommand.RetryCounter.Value > this.retryLimit)
                     {
+                        currentCommand.RetryCounter.Reset();
+                        this.step = Step.Idle;
                         currentCommand.CurrentChip.Reset();
                         currentCommand.ChipPresent(currentCommand.CurrentChip.Number, currentCommand.CurrentChip.PointerMismatch, currentCommand.CurrentChip);
                         currentCommand.WordRead(new List<byte>(), this.type, true);

@@ -188,6 +188,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     // passes the limit, so up to limit + 1 attempts are made.
                     if (trc.RetryCounter.Value > _retryLimit)
                     {
+                        trc.RetryCounter.Reset();
                         trc.CurrentChip.Reset();
                         trc.ChipPresent(trc.CurrentChip.Number, trc.CurrentChip.PointerMismatch,
                             trc.CurrentChip);

@@ -136,11 +136,11 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     trc.RetryCounter.Increase();
                     // Up to limit + 1 write attempts are made. On giving up, failure is reported
-                    // but the step stays WriteWord and no state change is made here, so the write
-                    // is sent again on the next poll unless the listener changes state.
+                    // once and the state rests until the next request.
                     if (trc.RetryCounter.Value > _retryLimit)
                     {
                         trc.RetryCounter.Reset();
+                        _step = Step.Idle;
                         trc.CurrentChip.Reset();
                         trc.ChipPresent(trc.CurrentChip.Number, trc.CurrentChip.PointerMismatch,
                             trc.CurrentChip);
@@ -165,6 +165,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     if (trc.RetryCounter.Value > _retryLimit)
                     {
                         trc.RetryCounter.Reset();
+                        _step = Step.Idle;
                         trc.CurrentChip.Reset();
                         trc.ChipPresent(trc.CurrentChip.Number, trc.CurrentChip.PointerMismatch,
                             trc.CurrentChip);

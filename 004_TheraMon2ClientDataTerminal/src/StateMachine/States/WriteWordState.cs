@@ -127,12 +127,12 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 else
                 {
                     trc.RetryCounter.Increase();
-                    // Up to limit + 1 attempts are made. On giving up, failure is reported but the
-                    // step stays WriteWord, so the write is sent again on the next poll unless the
-                    // listener changes state.
+                    // Up to limit + 1 attempts are made. On giving up, failure is reported once
+                    // and the state rests until the next request.
                     if (trc.RetryCounter.Value > _retryLimit)
                     {
                         trc.RetryCounter.Reset();
+                        _step = Step.Idle;
                         trc.CurrentChip.Reset();
                         trc.ChipPresent(trc.CurrentChip.Number, trc.CurrentChip.PointerMismatch,
                             trc.CurrentChip);
