@@ -163,8 +163,10 @@ namespace TheraMon2Client
             // SetConnection runs on a worker task so the form stays responsive while the server is
             // contacted. The UI culture is captured first and passed in because a pool thread does
             // not inherit the form thread's CurrentUICulture, and the status texts read from
-            // Resources would otherwise come out in the wrong language.
-            Task.Factory.StartNew(() => this.SetConnection(this.CurrentConnection.Id, currentCulture));
+            // Resources would otherwise come out in the wrong language. A failure ends the busy
+            // state and shows its message in the status bar.
+            Task.Factory.StartNew(() => this.SetConnection(this.CurrentConnection.Id, currentCulture))
+                .ContinueWith(t => { this.SetStatusMessage(t.Exception.GetBaseException().Message); this.SetApplicationStatus(false); }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, scheduler);
             Application.DoEvents();
         }
 
@@ -866,7 +868,8 @@ namespace TheraMon2Client
             var currentCulture = Thread.CurrentThread.CurrentUICulture;
             Application.DoEvents();
             var scheduler = TaskScheduler.FromCurrentSynchronizationContext();
-            Task.Factory.StartNew(() => this.SetConnection(this.CurrentConnection.Id, currentCulture));
+            Task.Factory.StartNew(() => this.SetConnection(this.CurrentConnection.Id, currentCulture))
+                .ContinueWith(t => { this.SetStatusMessage(t.Exception.GetBaseException().Message); this.SetApplicationStatus(false); }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, scheduler);
             Application.DoEvents();
         }
 

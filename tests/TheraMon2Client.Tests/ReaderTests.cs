@@ -4,12 +4,22 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using Ionic.Zip;
+using Ninject;
+using TheraMon2Client.Communication;
+using TheraMon2Client.Communication.Interfaces;
+using TheraMon2Client.Communication.Interfaces.Models;
 using TheraMon2Client.DataTerminal;
 using TheraMon2Client.DataTerminal.Interfaces;
 using TheraMon2Client.DataTerminal.Interfaces.Events;
 using TheraMon2Client.DataTerminal.Reader;
 using TheraMon2Client.DataTerminal.StateMachine;
+using TheraMon2Client.Helper;
+using TheraMon2Client.Properties;
 using TheraMon2Client.StandIn;
+using TheraMon2Client.Views;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -65,12 +75,12 @@ namespace TheraMon2Client.Tests
         }
     }
 
-    public class ReaderTests : IClassFixture<ReaderFixture>
+    public class ReaderTests : IClassFixture<ReaderFixture>, IClassFixture<ServerFixture>
     {
         private readonly ReaderFixture _reader;
         private readonly DataTerminalService _service;
 
-        public ReaderTests(ReaderFixture reader)
+        public ReaderTests(ReaderFixture reader, ServerFixture server)
         {
             _reader = reader;
             _service = reader.Service;
@@ -227,6 +237,60 @@ namespace TheraMon2Client.Tests
 
             Assert.Equal("", givenUp.ChipId);
             Assert.Equal(0, gone.Force);
+        }
+
+        [Fact]
+        public void PracticeReadsARegisteredChipOnceTheFieldIsBack()
+        {
+            var communication = new CommunicationService();
+            communication.SetConnection(ServerFixture.Url, ServerFixture.PracticeCode);
+            var kernel = new StandardKernel(new TheraMon2Module());
+            kernel.Rebind<IDataTerminalService>().ToConstant(_service);
+            kernel.Rebind<ICommunicationService>().ToConstant(communication);
+            var serial = _reader.Place("registered").ChipId;
+            communication.CreateChip(serial, Guid.Empty, DateTime.UtcNow, null, Guid.Empty, "");
+            File.Delete(IoHelper.GetUploadFileName(serial));
+            var form = Ui.Run(() => new Form());
+            var view = Ui.Run(() => kernel.Get<UcStandard>());
+            var start = Ui.Find<Button>(view, "btnStart");
+            var readAt = communication.GetCurrentSystemDate();
+            try
+            {
+                Ui.Run(() =>
+                {
+                    view.Activate();
+                    form.Controls.Add(view);
+                    form.Show();
+                });
+                Ui.WaitUntil(() => start.Enabled);
+                _reader.Control("field 0");
+                Ui.WaitUntil(() => !start.Enabled);
+                _reader.Control("field 3");
+                Ui.WaitUntil(() => start.Enabled);
+
+                Ui.Run(() => start.PerformClick());
+                Ui.Answer(Ui.Run(() => Resources.Terminal_Info), DialogResult.OK);
+            }
+            finally
+            {
+                Ui.Run(() =>
+                {
+                    view.Deactivate();
+                    form.Close();
+                });
+                Ui.ForgetSubscriptions();
+            }
+
+            using (var zip = ZipFile.Read(IoHelper.GetUploadFileName(serial)))
+            {
+                var read = (List<MeasureItemClient>)new XmlSerializer(typeof(List<MeasureItemClient>)).Deserialize(zip[serial + ".xml"].OpenReader());
+                var dates = read.Where(i => !i.IsVoltage).Select(i => i.MeasureDate).ToList();
+                // 15 samples 15 minutes apart: the newest at the read (the unused places after it
+                // take no time), the one the sensor missed left out but keeping its place
+                Assert.Equal(14, dates.Count);
+                Assert.InRange(dates.Max().Ticks, readAt.Ticks, DateTime.UtcNow.Ticks);
+                Assert.Equal(TimeSpan.FromMinutes(14 * 15), dates.Max() - dates.Min());
+            }
         }
 
         [Fact]

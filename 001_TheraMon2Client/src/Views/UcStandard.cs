@@ -35,6 +35,8 @@ namespace TheraMon2Client.Views
         private bool _chipRegistered = false;
         private bool _chipRegisteredQueryDone = false;
         private bool _chipLockedQueryDone = false;
+        private bool _chipLocked = false;
+        private bool _readerConnected = false;
         private bool _isReading = false;
         private ReaderDataChipInfo _chipInfo = null;
 
@@ -80,7 +82,7 @@ namespace TheraMon2Client.Views
             btnRegister.Text = Resources.UcStandard_Btn_Register;
             btnStart.Text = Resources.UcStandard_Btn_Start;
 
-            if (String.IsNullOrWhiteSpace(_currentChipId))
+            if (!_readerConnected)
             {
                 lblReaderStatus.Text = Resources.Terminal_NotConnected;
             }
@@ -206,8 +208,8 @@ namespace TheraMon2Client.Views
                     SetCommandText(Resources.Terminal_BracesPositioned, _iForceValue);
                 }
 
-                //Check if chip is registered
-                if (_step == Step.LookForChip)
+                //Check if chip is registered; the buttons wait for the chip's id
+                if (_step == Step.LookForChip && !String.IsNullOrWhiteSpace(_currentChipId))
                 {
                     if (!_chipRegisteredQueryDone && !String.IsNullOrWhiteSpace(_currentChipId))
                     {
@@ -227,16 +229,18 @@ namespace TheraMon2Client.Views
                     {
                         ViewRegisterButton(false);
 
-                        //Check if chip is locked
+                        //Check if chip is locked; the answer is kept, so start is offered again when
+                        //the field comes back
                         if (!_chipLockedQueryDone && !String.IsNullOrWhiteSpace(_currentChipId))
                         {
-                            if (!_communicationService.IsChipLocked(_currentChipId))
-                            {
-                                //allow read chip
-                                EnableStartButton(true);
-                            }
-
+                            _chipLocked = _communicationService.IsChipLocked(_currentChipId);
                             _chipLockedQueryDone = true;
+                        }
+
+                        if (!_chipLocked)
+                        {
+                            //allow read chip
+                            EnableStartButton(true);
                         }
                     }
                 }
@@ -662,6 +666,7 @@ namespace TheraMon2Client.Views
             }
             else
             {
+                _readerConnected = connected;
                 if (connected)
                 {
                     lblReaderStatus.Image = Resources.reader_connected;
@@ -725,6 +730,7 @@ namespace TheraMon2Client.Views
                 _chipRegistered = false;
                 _chipRegisteredQueryDone = false;
                 _chipLockedQueryDone = false;
+                _chipLocked = false;
                 _step = Step.LookForChip;
                 _chipInfo = null;
                 _activationDate = DateTime.MinValue;
@@ -1188,8 +1194,9 @@ namespace TheraMon2Client.Views
                     }
                     else
                     {
-                        //ignore item, but increase timestamp
-                        date = date.AddMinutes(-offset);
+                        //ignore item; only the unused places after the newest sample take no time
+                        if (!items.Exists(i => !i.IsVoltage))
+                            date = date.AddMinutes(-offset);
                         temp.MeasureDate = date;
                     }
 

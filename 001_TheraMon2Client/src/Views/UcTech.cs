@@ -38,6 +38,7 @@ namespace TheraMon2Client.Views
         private bool _chipRegisteredQueryDone = false;
         private bool _chipTestedQueryDone = false;
         private bool _isReading;
+        private bool _readerConnected;
         private Chip _chipToRegister;
         private bool _chipTested;
         private Guid _techId = Guid.Empty;
@@ -96,10 +97,8 @@ namespace TheraMon2Client.Views
             btnService.Text = Resources.UcTech_Btn_Service;
             btnActivate.Text = Resources.UcTech_Btn_Activate;
 
-            // Chooses the status text by whether a chip id is set, not by the reader state. A
-            // language change while the reader is connected but no chip is present shows "not
-            // connected".
-            if (string.IsNullOrWhiteSpace(_currentChipId))
+            // Chooses the status text by the reader state last shown.
+            if (!_readerConnected)
             {
                 lblReaderStatus.Text = Resources.Terminal_NotConnected;
             }
@@ -200,11 +199,12 @@ namespace TheraMon2Client.Views
                     SetCommandText(Resources.Terminal_BracesPositioned_Tech, _iForceValue);
                 }
 
-                // Buttons are chosen only while the reader is idle. The server queries run once
-                // per chip, guarded by the QueryDone flags, because this handler fires on every
-                // force update. Order: not registered, then Register; registered but not sampling,
-                // then Activate; sampling and untested, then Test; otherwise Service.
-                if (_step == Step.LookForChip)
+                // Buttons are chosen only while the reader is idle and the chip's id is known. The
+                // server queries run once per chip, guarded by the QueryDone flags, because this
+                // handler fires on every force update. Order: not registered, then Register;
+                // registered but not sampling, then Activate; sampling and untested, then Test;
+                // otherwise Service.
+                if (_step == Step.LookForChip && !string.IsNullOrWhiteSpace(_currentChipId))
                 {
                     if (!_chipRegisteredQueryDone && !string.IsNullOrWhiteSpace(_currentChipId))
                     {
@@ -583,7 +583,7 @@ namespace TheraMon2Client.Views
                     }
 
                     // -100 marks a temperature sample with no reading. It is dropped from the
-                    // upload and does not advance the clock.
+                    // upload; only the unused places after the newest sample take no time.
                     if (!measure.IsVoltage && measure.Value == -100)
                     {
                         bAdd = false;
@@ -595,10 +595,11 @@ namespace TheraMon2Client.Views
                     }
                     else
                     {
-                        // Cancels the decrement applied further down for this skipped temperature,
-                        // so a -100 placeholder uses up no time slot and the next real value gets
-                        // the skipped item's timestamp.
-                        dtTestResultDate = dtTestResultDate.AddMinutes(-iMinutesToSubtract);
+                        // Before the newest real value this cancels the decrement applied further
+                        // down, so an unused place uses up no time slot; between real values a
+                        // missed sample keeps its slot.
+                        if (!list.Exists(i => !i.IsVoltage))
+                            dtTestResultDate = dtTestResultDate.AddMinutes(-iMinutesToSubtract);
                         item.MeasureDate = dtTestResultDate;
                     }
 
@@ -736,6 +737,7 @@ namespace TheraMon2Client.Views
                 Invoke(new ReaderConnectedDelegate(ReaderConnected), new object[] { connected });
                 return;
             }
+            _readerConnected = connected;
             if (connected)
             {
                 lblReaderStatus.Image = Resources.reader_connected;
