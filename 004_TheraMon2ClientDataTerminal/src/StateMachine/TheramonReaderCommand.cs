@@ -32,9 +32,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine
         public TheramonReaderCommand(Reader.Reader reader)
         {
 
-            _reader = reader;
-            _reader.ReaderResponse += ReaderReaderResponse;
-            _reader.ReaderMessage += ReaderReaderMessage;
+            Reader = reader;
 
             CurrentChip = new ChipInfo();
             // Capacity 100 for commands; the queue and retry counters use the ResetableCounter
