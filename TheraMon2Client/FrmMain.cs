@@ -126,12 +126,12 @@ namespace TheraMon2Client
             this.Setup();
 
             // Subscribe to Events
-            this.Subscribe(1, this.StatusMessageReceived);
-            // The numbers are event channel ids that other views publish on. Each handler must
+            this.Subscribe(MessageType.ReaderMessage, this.StatusMessageReceived);
+            // These are event channel ids that other views publish on. Each handler must
             // match the keys it reads from that message.
             this.Subscribe(20, this.ConnectionSelected);
             this.Subscribe(30, this.SetLongRunningTask);
-            this.Subscribe(40, this.SetReading);
+            this.Subscribe(MessageType.SetReading, this.SetReading);
 
             // The menu texts are set only after Setup, so they use the culture that Setup chose.
             this.Translate();
@@ -464,9 +464,9 @@ namespace TheraMon2Client
                 Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(cCulture);
                 // The reader service reports on threads of its own.
                 this._dataTerminalService.SetCulture(CultureInfo.GetCultureInfo(cCulture));
-                // Other views receive the new language on channel 10 under the key "language" and
+                // Other views receive the new language on its channel under the key "language" and
                 // translate themselves.
-                this.Send(10, new KeyValuePair<string, object>("language", cCulture));
+                this.Send(MessageType.LanguageChanged, new KeyValuePair<string, object>("language", cCulture));
                 Settings.Default.Languange = cCulture;
                 Settings.Default.Save();
             }

@@ -87,7 +87,7 @@ namespace TheraMon2Client.Views
                 ReaderConnected(true);
             }
 
-            this.Subscribe(10, ChangeLanguage);
+            this.Subscribe(MessageType.LanguageChanged, ChangeLanguage);
         }
 
         private void TranslateView()
@@ -1009,7 +1009,7 @@ namespace TheraMon2Client.Views
             progressBar.Value = 0;
             progressBar.Visible = bReading;
 
-            this.Send(40, new KeyValuePair<string, object>("reading", bReading));
+            this.Send(MessageType.SetReading, new KeyValuePair<string, object>("reading", bReading));
             Invalidate();
         }
 
