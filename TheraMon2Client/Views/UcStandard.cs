@@ -153,7 +153,7 @@ namespace TheraMon2Client.Views
             _iForceValue = (int)e.Force;
 
             //set gauge
-            SetFieldForce((decimal)_iForceValue);
+            SetFieldForce(_iForceValue);
 
             //no magnet
             if (_iForceValue == 0)

@@ -45,7 +45,7 @@ namespace TheraMon2Client.Views
 
         private ReaderDataChipInfo _chipInfo = null;
 
-        enum Step : int
+        enum Step
         {
             RegisterChip,
             LookForChip,
@@ -150,7 +150,7 @@ namespace TheraMon2Client.Views
         {
             // Progress rounded to two decimals as a percentage, for example 37 of 120 gives 0.31,
             // which is 31. A Max of zero throws DivideByZeroException.
-            int iValue = (int)(Decimal.Round(Decimal.Divide((decimal)e.Current, (decimal)e.Max), 2) * 100);
+            int iValue = (int)(Decimal.Round(Decimal.Divide(e.Current, e.Max), 2) * 100);
 
             SetStatus(iValue);
         }
@@ -270,7 +270,7 @@ namespace TheraMon2Client.Views
                                 //write actual oem guid into chip
                                 var oem = Guid.Parse(oemGuid);
                                 List<byte> writeOemList = new List<byte>(oem.ToByteArray());
-                                _dataTerminalService.WriteAndLockWord(writeOemList, "SetOEM", (byte)5);
+                                _dataTerminalService.WriteAndLockWord(writeOemList, "SetOEM", 5);
                             }
                             else
                             {
@@ -328,7 +328,7 @@ namespace TheraMon2Client.Views
                 {
                     //technician has been saved, then save date of category
                     List<byte> writeCategory = new List<byte>(_categoryId.ToByteArray());
-                    _dataTerminalService.WriteAndLockWord(writeCategory, "SetCategory", (byte)8);
+                    _dataTerminalService.WriteAndLockWord(writeCategory, "SetCategory", 8);
                 }
 
                 if (e.Type == "SetCategory" && _step == Step.RegisterChip)
@@ -339,7 +339,7 @@ namespace TheraMon2Client.Views
                     // The activation-date word is 16 bytes: 8 bytes of little-endian ticks padded
                     // with 8 zero bytes, the same layout as the test-date word.
                     writeData.AddRange(new List<byte>() { 0, 0, 0, 0, 0, 0, 0, 0 });
-                    _dataTerminalService.WriteAndLockWord(writeData, "SetActivationDate", (byte)6);
+                    _dataTerminalService.WriteAndLockWord(writeData, "SetActivationDate", 6);
                 }
 
                 if (e.Type == "SetActivationDate" && _step == Step.RegisterChip)
@@ -422,7 +422,7 @@ namespace TheraMon2Client.Views
                 // _step to LookForChip, so the manual-activation block cannot also run.
                 if (_step == Step.RegisterChip)
                 {
-                    if ((_chipToRegister != null))
+                    if (_chipToRegister != null)
                     {
                         ShowMessage(string.Format(Resources.Chip_Registered, _chipToRegister.Serial));
                     }
@@ -558,7 +558,7 @@ namespace TheraMon2Client.Views
                 // Reinterprets the server date's ticks as UTC without converting them. Example
                 // with three real temperatures, newest first, at 12:00: they get 12:00, 11:45 and
                 // 11:30.
-                DateTime dtTestResultDate = new DateTime(_currentSystemDate.Ticks, DateTimeKind.Utc); ;
+                DateTime dtTestResultDate = new DateTime(_currentSystemDate.Ticks, DateTimeKind.Utc);
 
                 var list = new List<MeasureItemClient>();
 
@@ -637,7 +637,7 @@ namespace TheraMon2Client.Views
                             // OnWordWrittenAndLocked under "SetTestDate".
                             var ticksBytes = new List<byte>(BitConverter.GetBytes(li));
                             ticksBytes.AddRange(new List<byte>() { 0, 0, 0, 0, 0, 0, 0, 0 });
-                            _dataTerminalService.WriteAndLockWord(ticksBytes, "SetTestDate", (byte)9);
+                            _dataTerminalService.WriteAndLockWord(ticksBytes, "SetTestDate", 9);
                         }
                         else//show error
                         {
@@ -1169,7 +1169,7 @@ namespace TheraMon2Client.Views
                     if (_chipToRegister != null)
                     {
                         List<byte> writeTech = new List<byte>(_techId.ToByteArray());
-                        _dataTerminalService.WriteAndLockWord(writeTech, "SetTech", (byte)7);
+                        _dataTerminalService.WriteAndLockWord(writeTech, "SetTech", 7);
                     }
                     else
                     {
@@ -1244,7 +1244,7 @@ namespace TheraMon2Client.Views
         {
             _step = Step.RegisterChip;
             ShowRegisterInProgress(true);
-            _dataTerminalService.ReadWord("CheckOEM", (byte)5);
+            _dataTerminalService.ReadWord("CheckOEM", 5);
         }
 
         private void btnStart_Click(object sender, EventArgs e)

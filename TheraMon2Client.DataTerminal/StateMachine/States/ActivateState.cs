@@ -146,7 +146,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.READ_SINGLE_WORD)
             {
-                if ((int)readerCommand.Result == 0)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     c.RetryCounter.Reset();
                     var bytes = ReaderTools.GetResponseData(readerCommand);
@@ -193,7 +193,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.WRITE_SINGLE_WORD)
             {
-                if ((int)readerCommand.Result == 0)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     c.RetryCounter.Reset();
                     _step = Step.Softreset;

@@ -128,7 +128,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
             if (readerCommand.Command == CommandType.LOCK_SINGLE_WORD)
             {
-                if ((int)readerCommand.Result == 0)
+                if (readerCommand.Result == CommandResult.OK)
                 {
                     c.RetryCounter.Reset();
                     _step = Step.Done;

@@ -140,7 +140,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 if (_step == Step.CheckChipPresent)
                 {
-                    if ((int) readerCommand.Result == 0)
+                    if (readerCommand.Result == CommandResult.OK)
                     {
                         var bytes = ReaderTools.GetResponseData(readerCommand);
                         var number = BitConverter.ToString(bytes.ToArray(), 0);
@@ -166,7 +166,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
 
                 if (_step == Step.ShowStatus)
                 {
-                    if ((int) readerCommand.Result == 0)
+                    if (readerCommand.Result == CommandResult.OK)
                     {
                         var bytes = ReaderTools.GetResponseData(readerCommand);
                         var number = BitConverter.ToString(bytes.ToArray(), 0);
@@ -201,10 +201,10 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             if (readerCommand.Command == CommandType.GET_STATUS)
             {
                 // Status is ignored until a chip number is known.
-                if ((int) readerCommand.Result == 0 && c.CurrentChip.Number != "")
+                if (readerCommand.Result == CommandResult.OK && c.CurrentChip.Number != "")
                 {
                     var bytes = ReaderTools.GetResponseData(readerCommand);
-                    var byte0 = (byte) bytes[0];
+                    var byte0 = bytes[0];
                     // extract bits 7-6
                     byte0 = (byte) (byte0 & 0xC0);
                     byte0 = (byte) (byte0 >> 6);
@@ -235,7 +235,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             {
                 if (_step == Step.GetActivated)
                 {
-                    if ((int) readerCommand.Result == 0)
+                    if (readerCommand.Result == CommandResult.OK)
                     {
                         c.RetryCounter.Reset();
                         var bytes = ReaderTools.GetResponseData(readerCommand);
@@ -259,7 +259,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 }
                 else if (_step == Step.GetCalibration)
                 {
-                    if ((int) readerCommand.Result == 0)
+                    if (readerCommand.Result == CommandResult.OK)
                     {
                         c.RetryCounter.Reset();
                         var bytes = ReaderTools.GetResponseData(readerCommand);

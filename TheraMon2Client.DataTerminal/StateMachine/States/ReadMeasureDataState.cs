@@ -741,9 +741,9 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             BitArray realBits = Helper.InvertBytes(bits);
             // The integer division truncates: with a bit length of 12 there are 10 fields, and
             // with 7 there are 17, leaving one bit unused.
-            double countBits = 120 / com.TemperatureBitlen; // 128 bit of measure data - 8 bit for voltage = 120 bit for temperatures
+            int countBits = 120 / com.TemperatureBitlen; // 128 bit of measure data - 8 bit for voltage = 120 bit for temperatures
             int indicator = 8;    // current bit in byteN
-            for (int count1 = (int)countBits; count1 > 0; count1--)
+            for (int count1 = countBits; count1 > 0; count1--)
             {
                 // Field n ends at bit n * bitlen + 7; the 8 skips over the voltage byte at bits 0
                 // to 7.
@@ -775,7 +775,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     cAllTemp -= (int)Math.Pow(2, com.TemperatureBitlen);
                 }
 
-                if (cAllTemp == 0 && isLast != false)
+                if (cAllTemp == 0 && isLast)
                 {
                     returnValue.Add(-100); // there is no -100°C in nature, so this is the error symbol
                 }
