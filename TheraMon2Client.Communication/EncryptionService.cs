@@ -125,8 +125,7 @@ namespace TheraMon2Client.Communication
             var cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
             cs.Write(clearText, 0, clearText.Length);
             cs.Close();
-            byte[] encryptedData = ms.ToArray();
-            return encryptedData;
+            return ms.ToArray();
         }
 
         private static byte[] DecryptString(byte[] cipherData, byte[] key, byte[] iv)
@@ -138,8 +137,7 @@ namespace TheraMon2Client.Communication
             var cs = new CryptoStream(ms, alg.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(cipherData, 0, cipherData.Length);
             cs.Close();
-            byte[] decryptedData = ms.ToArray();
-            return decryptedData;
+            return ms.ToArray();
         }
     }
 }

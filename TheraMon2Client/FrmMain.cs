@@ -444,8 +444,7 @@ namespace TheraMon2Client
         private List<CultureInfo> GetLanguages()
         {
             // The order matters: index 0 is the fallback language in Setup.
-            var cultures = new List<CultureInfo> { CultureInfo.GetCultureInfo("de"), CultureInfo.GetCultureInfo("en") };
-            return cultures;
+            return new List<CultureInfo> { CultureInfo.GetCultureInfo("de"), CultureInfo.GetCultureInfo("en") };
         }
 
         /// <summary>

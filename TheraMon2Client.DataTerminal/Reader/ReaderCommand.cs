@@ -49,7 +49,6 @@ namespace TheraMon2Client.DataTerminal.Reader
         {
             // Request holds the framed bytes from ReaderTools.FormatCommand, not the raw payload.
             Command = cmd;
-            Request = new List<byte>();
             Request = ReaderTools.FormatCommand(Command, payload);
 
             // Reader fills this in by appending the whole received reply, end byte included.

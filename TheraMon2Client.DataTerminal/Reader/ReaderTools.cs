@@ -51,9 +51,7 @@ namespace TheraMon2Client.DataTerminal.Reader
         public static string ByteArrayToString(byte[] bytes)
         {
             ASCIIEncoding encoding = new ASCIIEncoding();
-            string result = encoding.GetString(bytes);
-
-            return result;
+            return encoding.GetString(bytes);
         }
 
         /// <summary>
@@ -62,9 +60,7 @@ namespace TheraMon2Client.DataTerminal.Reader
         /// </summary>
         internal static byte GetCheckSum(byte[] bytes)
         {
-            byte chk = 0;
-
-            chk = bytes[0];
+            byte chk = bytes[0];
 
             for (int i = 1; i < bytes.Length; i++)
             {
@@ -102,14 +98,11 @@ namespace TheraMon2Client.DataTerminal.Reader
             // Only the low 16 bits of the inverted uint are kept. GetBytes is little-endian on
             // x86, so index 0 is the CRC low byte.
             Int16 crcInt = BitConverter.ToInt16(BitConverter.GetBytes(~crc), 0);
-            List<byte> crcBytes = new List<byte>
+            return new List<byte>
             {
                 BitConverter.GetBytes(crcInt)[0],
                 BitConverter.GetBytes(crcInt)[1]
             };
-
-
-            return crcBytes;
         }
 
         /// <summary>
@@ -440,10 +433,6 @@ namespace TheraMon2Client.DataTerminal.Reader
                     }
                     data.Reverse();
                 }
-                else
-                {
-                    var s = BitConverter.ToString(command.Response.ToArray());
-                }
 
                 return data;
             }
@@ -457,10 +446,6 @@ namespace TheraMon2Client.DataTerminal.Reader
                     }
 
                     data.Reverse();
-                }
-                else
-                {
-                    var s = BitConverter.ToString(command.Response.ToArray());
                 }
 
                 return data;
@@ -477,10 +462,6 @@ namespace TheraMon2Client.DataTerminal.Reader
 
                     data.Reverse();
                 }
-                else
-                {
-                    var s = BitConverter.ToString(command.Response.ToArray());
-                }
 
                 return data;
             }
@@ -495,10 +476,6 @@ namespace TheraMon2Client.DataTerminal.Reader
 
                     data.Reverse();
                 }
-                else
-                {
-                    var s = BitConverter.ToString(command.Response.ToArray());
-                }
 
                 return data;
             }
@@ -511,8 +488,7 @@ namespace TheraMon2Client.DataTerminal.Reader
         /// </summary>
         internal static bool NeedsCrc(CommandType command)
         {
-            var ret = command != CommandType.UNKNOWN && command != CommandType.STATUS_EM;
-            return ret;
+            return command != CommandType.UNKNOWN && command != CommandType.STATUS_EM;
         }
     }
 

@@ -156,8 +156,7 @@ namespace TheraMon2Client.Helper
         internal static string GetUploadFileName(string serial)
         {
             string zipName = string.Format("{0}_upload.dat", serial);
-            var pathName = System.IO.Path.Combine(Path, zipName);
-            return pathName;
+            return System.IO.Path.Combine(Path, zipName);
         }
 
         #endregion
