@@ -174,7 +174,7 @@ namespace TheraMon2Client
             this.comboBoxLanguage.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.comboBoxLanguage.Name = "comboBoxLanguage";
             this.comboBoxLanguage.Size = new System.Drawing.Size(121, 25);
-            this.comboBoxLanguage.SelectedIndexChanged += new System.EventHandler(this.toolStripComboBoxLangauge_SelectedIndexChanged);
+            this.comboBoxLanguage.SelectedIndexChanged += new System.EventHandler(this.comboBoxLanguage_SelectedIndexChanged);
             // 
             // toolStripSelectLanguageLable
             // 

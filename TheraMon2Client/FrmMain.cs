@@ -34,7 +34,7 @@ namespace TheraMon2Client
         #region Fields
 
         /// <summary>
-        /// The _dat terminal service.
+        /// The _data terminal service.
         /// </summary>
         private readonly IDataTerminalService _dataTerminalService;
         
@@ -287,13 +287,13 @@ namespace TheraMon2Client
             }
             else
             {
-                var currentLangauge = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
+                var currentLanguage = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
                 selectedLanguage = 0;
                 i = 0;
 
                 foreach (CultureInfo lang in this.comboBoxLanguage.Items)
                 {
-                    if (lang.TwoLetterISOLanguageName == currentLangauge)
+                    if (lang.TwoLetterISOLanguageName == currentLanguage)
                     {
                         selectedLanguage = i;
                     }
@@ -472,7 +472,7 @@ namespace TheraMon2Client
         }
 
         /// <summary>
-        /// The tool strip combo box langauge_ selected index changed.
+        /// The combo box language_ selected index changed.
         /// </summary>
         /// <param name="sender">
         /// The sender.
@@ -480,7 +480,7 @@ namespace TheraMon2Client
         /// <param name="e">
         /// The e.
         /// </param>
-        private void toolStripComboBoxLangauge_SelectedIndexChanged(object sender, EventArgs e)
+        private void comboBoxLanguage_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.SetCurrentCulture(((CultureInfo)this.comboBoxLanguage.SelectedItem).TwoLetterISOLanguageName);
             this.Translate();
@@ -646,8 +646,8 @@ namespace TheraMon2Client
         /// </param>
         private void SetLongRunningTask(EventMessage message)
         {
-            var reading = message.GetValue<bool>("disable");
-            this.SetApplicationStatus(reading);
+            var disable = message.GetValue<bool>("disable");
+            this.SetApplicationStatus(disable);
         }
 
         /// <summary>
@@ -1073,7 +1073,7 @@ namespace TheraMon2Client
         /// </param>
         private delegate void SetApplicationStatusDelegate(bool disable);
 
-        private delegate void SetConnectedStateDelegate(bool disable);
+        private delegate void SetConnectedStateDelegate(bool enabled);
 
         /// <summary>
         /// The SetView delegate.

@@ -18,23 +18,23 @@ namespace TheraMon2Client.DataTerminal.Reader
         /// <returns>String representations of the serial ports</returns>
         public static string[] GetAvailablePorts()
         {
-            var availabelPorts = new List<string>();
+            var availablePorts = new List<string>();
 
             try
             {
                 // Blank names are dropped so the list only carries selectable ports; sorting keeps
                 // the order stable between calls.
-                availabelPorts.AddRange(SerialPort.GetPortNames().Where(port => !string.IsNullOrWhiteSpace(port)));
-                availabelPorts.Sort();
+                availablePorts.AddRange(SerialPort.GetPortNames().Where(port => !string.IsNullOrWhiteSpace(port)));
+                availablePorts.Sort();
             }
             catch
             {
                 // Any failure while listing ports yields an empty array rather than an exception,
                 // so callers must handle zero ports.
-                availabelPorts = new List<string>();
+                availablePorts = new List<string>();
             }
 
-            return availabelPorts.ToArray();
+            return availablePorts.ToArray();
 
         }
 

@@ -129,14 +129,14 @@ namespace TheraMon2Client.DataTerminal.StateMachine
         /// </summary>
         private void ReaderReaderResponse(object source, ReaderResponseEventArgs e)
         {
-            ReaderCommand temp = e.Command;
+            ReaderCommand checkedCommand = e.Command;
 
             // Passed by ref so the check may substitute a different command object; later code
-            // must use temp, not e.Command, except for the ERR_READER_LOST test below, which reads
-            // the unchecked result.
-            ReaderTools.CheckCommandResponse(ref temp);
+            // must use checkedCommand, not e.Command, except for the ERR_READER_LOST test below,
+            // which reads the unchecked result.
+            ReaderTools.CheckCommandResponse(ref checkedCommand);
 
-            CurrentReaderCommand = temp;
+            CurrentReaderCommand = checkedCommand;
             
             // A response is only handed to the current state while the port is open and the reader
             // was not reported lost. Otherwise the current command is dropped and no state

@@ -75,23 +75,23 @@ namespace TheraMon2Client.Helper
                 try
                 {
                     var ns = new XmlSerializerNamespaces();
-                    var x = new XmlSerializer(items.GetType());
-                    var m = new MemoryStream();
-                    x.Serialize(m, items, ns);
+                    var serializer = new XmlSerializer(items.GetType());
+                    var stream = new MemoryStream();
+                    serializer.Serialize(stream, items, ns);
 
                     // The zip reads from the stream's current position, so without this rewind the
                     // entry would be written empty.
-                    m.Seek(0, SeekOrigin.Begin);
+                    stream.Seek(0, SeekOrigin.Begin);
 
                     // The entry is added on first write and updated afterwards, because DotNetZip
                     // throws when an entry name is added twice.
                     if (zip[fileName] == null)
                     {
-                        zip.AddEntry(fileName, m);
+                        zip.AddEntry(fileName, stream);
                     }
                     else
                     {
-                        zip.UpdateEntry(fileName, m);
+                        zip.UpdateEntry(fileName, stream);
                     }
                     zip.Save(pathName);
                 }
@@ -127,19 +127,19 @@ namespace TheraMon2Client.Helper
                 try
                 {
                     var ns = new XmlSerializerNamespaces();
-                    var x = new XmlSerializer(items.GetType());
-                    var m = new MemoryStream();
-                    x.Serialize(m, items, ns);
+                    var serializer = new XmlSerializer(items.GetType());
+                    var stream = new MemoryStream();
+                    serializer.Serialize(stream, items, ns);
 
-                    m.Seek(0, SeekOrigin.Begin);
+                    stream.Seek(0, SeekOrigin.Begin);
 
                     if (zip[fileName] == null)
                     {
-                        zip.AddEntry(fileName, m);
+                        zip.AddEntry(fileName, stream);
                     }
                     else
                     {
-                        zip.UpdateEntry(fileName, m);
+                        zip.UpdateEntry(fileName, stream);
                     }
                     zip.Save(pathName);
                 }

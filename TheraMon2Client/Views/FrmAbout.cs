@@ -33,7 +33,7 @@ namespace TheraMon2Client.Views
 
         #endregion
 
-        #region MyRegion
+        #region Methods
 
         private void TranslateView()
         {

@@ -144,8 +144,8 @@ namespace TheraMon2Client.Views
         {
             // Converts progress to a whole percentage rounded to two decimals first, e.g. Current
             // 37 of Max 120 gives 0.31, then 31. A Max of zero throws DivideByZeroException.
-            var iRemaining = (int)(Math.Round((e.Current / (decimal)e.Max), 2) * 100);
-            SetStatus(iRemaining);
+            var iPercent = (int)(Math.Round((e.Current / (decimal)e.Max), 2) * 100);
+            SetStatus(iPercent);
         }
 
         void _dataTerminalService_FieldForceChanged(object sender, FieldForceChangedEventArgs e)
@@ -1169,16 +1169,16 @@ namespace TheraMon2Client.Views
                 {
                     bStoreItem = true;
 
-                    var temp = new MeasureItemClient();
+                    var measureItem = new MeasureItemClient();
 
-                    temp.MeasureDate = date;
-                    temp.Data = item.Value;
-                    temp.IsVoltage = item.IsVoltage;
+                    measureItem.MeasureDate = date;
+                    measureItem.Data = item.Value;
+                    measureItem.IsVoltage = item.IsVoltage;
 
-                    if (!temp.IsVoltage)
+                    if (!measureItem.IsVoltage)
                     {
                         //Umrechung erfolgt beim Upload
-                        temp.Data = (temp.Data);
+                        measureItem.Data = (measureItem.Data);
                     }
 
                     //Filter löten off line issues - max and min are not allowed for temperatures
@@ -1190,19 +1190,19 @@ namespace TheraMon2Client.Views
                     if (bStoreItem)
                     {
                         //Insert items
-                        items.Add(temp);
+                        items.Add(measureItem);
                     }
                     else
                     {
                         //ignore item; only the unused places after the newest sample take no time
                         if (!items.Exists(i => !i.IsVoltage))
                             date = date.AddMinutes(-offset);
-                        temp.MeasureDate = date;
+                        measureItem.MeasureDate = date;
                     }
 
                     // Only temperature items advance the clock, so a voltage item shares the
                     // timestamp of the temperature item that follows it in the reversed list.
-                    if (!temp.IsVoltage)
+                    if (!measureItem.IsVoltage)
                         date = date.AddMinutes(offset);
                 }
 

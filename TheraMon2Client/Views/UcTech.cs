@@ -619,23 +619,23 @@ namespace TheraMon2Client.Views
                     if (_communicationService.UploadChipData(_currentChipId, fileupload))
                     {
                         //analyze the chip data for test
-                        long li = _communicationService.AnalyzeChipDataSetTest(_currentChipId);
+                        long testDateTicks = _communicationService.AnalyzeChipDataSetTest(_currentChipId);
                         //-1 indicates failure else level number (1-3)
 
-                        if (li != -1)
+                        if (testDateTicks != -1)
                         {
                             SetReadingMode(false);
                             SetIsReading(false);
                             SetStatus(0);
 
                             //Update Pointer in Stick
-                            _testDate = new DateTime(li, DateTimeKind.Utc);
+                            _testDate = new DateTime(testDateTicks, DateTimeKind.Utc);
                             
                             // The analysis result is a tick count. It is written to the chip in
                             // the same 16-byte layout as the activation date, 8 tick bytes and 8
                             // zeros, and becomes the new test date; its success is handled in
                             // OnWordWrittenAndLocked under "SetTestDate".
-                            var ticksBytes = new List<byte>(BitConverter.GetBytes(li));
+                            var ticksBytes = new List<byte>(BitConverter.GetBytes(testDateTicks));
                             ticksBytes.AddRange(new List<byte>() { 0, 0, 0, 0, 0, 0, 0, 0 });
                             _dataTerminalService.WriteAndLockWord(ticksBytes, "SetTestDate", 9);
                         }
@@ -935,10 +935,10 @@ namespace TheraMon2Client.Views
             }
 
             var text = messageNumber == 1 ? Resources.Terminal_MemoryDumpMustBeDone : string.Format(Resources.Terminal_MemoryDumpHasBeenDone, file);
-            var iRet = MessageBox.Show(text, Resources.Terminal_Info, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            var result = MessageBox.Show(text, Resources.Terminal_Info, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
             // With only an OK button this always returns false.
-            return iRet == DialogResult.Yes;
+            return result == DialogResult.Yes;
         }
 
         private delegate void ShowMessageDelegate(string message);
@@ -961,9 +961,9 @@ namespace TheraMon2Client.Views
             {
                 return (bool)Invoke(new ShowQuestionDelegate(ShowQuestion), new object[] { cQuestion });
             }
-            DialogResult iRet = MessageBox.Show(cQuestion, Resources.Terminal_Info, MessageBoxButtons.YesNo,
+            DialogResult result = MessageBox.Show(cQuestion, Resources.Terminal_Info, MessageBoxButtons.YesNo,
                                                 MessageBoxIcon.Question);
-            return iRet == DialogResult.Yes;
+            return result == DialogResult.Yes;
         }
 
         private delegate void ShowErrorDelegate(string error);

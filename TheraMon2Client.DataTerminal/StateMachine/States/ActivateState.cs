@@ -59,7 +59,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         public void Execute(ICommand command)
         {
             var c = command as TheramonReaderCommand;
-            c.SetStatusMessage(Resources.ReadeReader_ConnectedTo + ": " + c.ConnectedPort);
+            c.SetStatusMessage(Resources.Reader_ConnectedTo + ": " + c.ConnectedPort);
             // check if port still open, if not change to the looking for reader state
             if (!c.Reader.PortOpen)
             {

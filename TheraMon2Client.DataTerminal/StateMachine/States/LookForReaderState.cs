@@ -248,7 +248,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
             }
             else if (this._step == Step.Done)
             {
-                currentCommand.SetStatusMessage(Resources.ReadeReader_ConnectedTo + ": " + currentCommand.ConnectedPort);
+                currentCommand.SetStatusMessage(Resources.Reader_ConnectedTo + ": " + currentCommand.ConnectedPort);
 
                 // Leaving this state calls Exit, which resets the step to GetPorts and clears the
                 // reader queue.

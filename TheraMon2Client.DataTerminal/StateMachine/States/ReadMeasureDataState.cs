@@ -166,7 +166,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         {
             TheramonReaderCommand currentCommand = command as TheramonReaderCommand;
             
-            currentCommand.SetStatusMessage(Resources.ReadeReader_ConnectedTo + ": " + currentCommand.ConnectedPort);
+            currentCommand.SetStatusMessage(Resources.Reader_ConnectedTo + ": " + currentCommand.ConnectedPort);
 
             if (!currentCommand.Reader.PortOpen)
             {

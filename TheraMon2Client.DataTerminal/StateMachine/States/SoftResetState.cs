@@ -44,7 +44,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         public void Execute(ICommand command)
         {
             var trc = command as TheramonReaderCommand;
-            trc.SetStatusMessage(Resources.ReadeReader_ConnectedTo + ": " + trc.ConnectedPort);
+            trc.SetStatusMessage(Resources.Reader_ConnectedTo + ": " + trc.ConnectedPort);
 
             if (!trc.Reader.PortOpen)
             {
