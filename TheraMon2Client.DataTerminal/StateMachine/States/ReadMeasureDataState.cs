@@ -135,7 +135,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         #region IState Interface Members
 
         /// <summary>
-        /// Called by an {@link #ICommand} instance when the State Machine enters this state.
+        /// Called by an <see cref="ICommand"/> instance when the State Machine enters this state.
         /// </summary>
         /// <param name="command">The reference to the command object which controls this particular state.</param>
         public void Enter(ICommand command)
@@ -159,7 +159,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         }
 
         /// <summary>
-        /// Called by an {@link #ICommand} instance to process the current state.
+        /// Called by an <see cref="ICommand"/> instance to process the current state.
         /// </summary>
         /// <param name="command">The reference to the command object which controls this particular state.</param>
         public void Execute(ICommand command)
@@ -286,7 +286,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         }
 
         /// <summary>
-        /// Called by an {@link #ICommand} instance when asyncronous TheraMonReader Interface response is received. The
+        /// Called by an <see cref="ICommand"/> instance when asyncronous TheraMonReader Interface response is received. The
         /// error result of the communication with the TheraMonReader Interface, i.e. the error result of the TheraMonReader
         /// command, has to be checked in this method.
         /// </summary>
@@ -540,7 +540,7 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
         }
 
         /// <summary>
-        /// Called by an {@link #ICommand} instance when the State Machine exits this state, used for cleanup typically.
+        /// Called by an <see cref="ICommand"/> instance when the State Machine exits this state, used for cleanup typically.
         /// </summary>
         /// <param name="command">The reference to the command object which controls this particular state.</param>
         public void Exit(ICommand command)
