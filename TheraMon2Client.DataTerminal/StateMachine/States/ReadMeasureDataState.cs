@@ -184,8 +184,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     currentCommand.CommandCounter.Increase();
 
-                    var cmd1 = new ReaderCommand(CommandType.INVENTORY, new System.Collections.Generic.List<byte>());
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.INVENTORY, new List<byte>());
+                    currentCommand.SendCommand(cmd);
                     return;
                 }
 
@@ -194,8 +194,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 if (currentCommand.CommandCounter.Value % 9 == 0 && currentCommand.CommandCounter.Value % 15 != 0)
                 {
                     currentCommand.CommandCounter.Increase();
-                    var cmd1 = new ReaderCommand(CommandType.GET_STATUS, new System.Collections.Generic.List<byte>());
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.GET_STATUS, new List<byte>());
+                    currentCommand.SendCommand(cmd);
                     return;
                 }
 
@@ -205,8 +205,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     // The word reads do not increase CommandCounter, so the inventory and status
                     // polls are not interleaved with them.
-                    var cmd1 = new ReaderCommand(CommandType.READ_SINGLE_WORD, new System.Collections.Generic.List<byte> { this._bMemoryBlock });
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.READ_SINGLE_WORD, new List<byte> { this._bMemoryBlock });
+                    currentCommand.SendCommand(cmd);
                     return;
                 }
 
@@ -215,8 +215,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 if (!this._bChargeDeactivated)
                 {
                     currentCommand.CommandCounter.Increase();
-                    var cmd1 = new ReaderCommand(CommandType.CHARGE_ACTIVATION_DEACTIVATE, new System.Collections.Generic.List<byte>());
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.CHARGE_ACTIVATION_DEACTIVATE, new List<byte>());
+                    currentCommand.SendCommand(cmd);
                     return;
                 }
 
@@ -225,8 +225,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 if (!this._bChipFlushed)
                 {
                     currentCommand.CommandCounter.Increase();
-                    var cmd1 = new ReaderCommand(CommandType.FLUSH_MEASURE_DATA, new System.Collections.Generic.List<byte>());
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.FLUSH_MEASURE_DATA, new List<byte>());
+                    currentCommand.SendCommand(cmd);
                     return;
                 }
 
@@ -244,8 +244,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     else
                     {
                         currentCommand.CommandCounter.Increase();
-                        var cmd1 = new ReaderCommand(CommandType.GET_STATUS, new System.Collections.Generic.List<byte>());
-                        currentCommand.SendCommand(cmd1);
+                        var cmd = new ReaderCommand(CommandType.GET_STATUS, new List<byte>());
+                        currentCommand.SendCommand(cmd);
                     }
                 }
                 else
@@ -260,8 +260,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     }
                     else
                     {
-                        var cmd1 = new ReaderCommand(CommandType.SPI_WRITE_WITH_RF_RESET, new List<byte>());
-                        currentCommand.SendCommand(cmd1);
+                        var cmd = new ReaderCommand(CommandType.SPI_WRITE_WITH_RF_RESET, new List<byte>());
+                        currentCommand.SendCommand(cmd);
                     }
                 }
             }
@@ -593,15 +593,15 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                     // gives on this platform.
                     var bytesToSend = BitConverter.GetBytes(currentCommand.CurrentChip.PointerCurrent);
 
-                    var cmd1 = new ReaderCommand(CommandType.READ_MEASURE_DATA, new System.Collections.Generic.List<byte> { bytesToSend[0], bytesToSend[1] });
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.READ_MEASURE_DATA, new List<byte> { bytesToSend[0], bytesToSend[1] });
+                    currentCommand.SendCommand(cmd);
                 }
                 else if (currentCommand.CurrentChip.PointerCurrent < currentCommand.CurrentChip.PointerUpper)
                 {
                     var bytesToSend = BitConverter.GetBytes(currentCommand.CurrentChip.PointerCurrent);
 
-                    var cmd1 = new ReaderCommand(CommandType.READ_MEASURE_DATA, new System.Collections.Generic.List<byte> { bytesToSend[0], bytesToSend[1] });
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.READ_MEASURE_DATA, new List<byte> { bytesToSend[0], bytesToSend[1] });
+                    currentCommand.SendCommand(cmd);
                 }
                 else if (currentCommand.CurrentChip.PointerCurrent == currentCommand.CurrentChip.PointerUpper)
                 {
@@ -637,8 +637,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     var bytesToSend = BitConverter.GetBytes(currentCommand.CurrentChip.PointerCurrent);
 
-                    var cmd1 = new ReaderCommand(CommandType.READ_MEASURE_DATA, new System.Collections.Generic.List<byte> { bytesToSend[0], bytesToSend[1] });
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.READ_MEASURE_DATA, new List<byte> { bytesToSend[0], bytesToSend[1] });
+                    currentCommand.SendCommand(cmd);
                 }
                 else if (currentCommand.CurrentChip.PointerCurrent == currentCommand.CurrentChip.PointerUpper)
                 {

@@ -149,8 +149,8 @@ namespace TheraMon2Client.DataTerminal.StateMachine.States
                 {
                     // The read is sent again on every idle poll until a successful reply moves the
                     // step to Done.
-                    var cmd1 = new ReaderCommand(CommandType.READ_SINGLE_WORD, new List<byte>() { this.address });
-                    currentCommand.SendCommand(cmd1);
+                    var cmd = new ReaderCommand(CommandType.READ_SINGLE_WORD, new List<byte>() { this.address });
+                    currentCommand.SendCommand(cmd);
                 }
                 else if (this.step == Step.Idle)
                 {
